@@ -71,6 +71,13 @@ namespace Ralvotor.PriceHistoryMgr {
 			mNativeResponseReader = nativeResponseReader;
 		}
 
+		~PriceHistoryCommunicatorResponseReaderImpl() {
+			if (IntPtr.Zero != mNativeResponseReader) {
+				PriceHistoryCommunicatorResponseReaderImpl_release(mNativeResponseReader);
+				mNativeResponseReader = IntPtr.Zero;
+			}
+		}
+
 		public static PriceHistoryCommunicatorResponseReaderImpl create(
 			IntPtr nativeCommunicator, IntPtr nativeResponse) {
 			if (IntPtr.Zero == nativeResponse) {
