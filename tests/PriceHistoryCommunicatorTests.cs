@@ -44,6 +44,7 @@ namespace Ralvotor.PriceHistoryMgr.Tests {
 		private const string Ticks =
 			"2024-01-02 10:00:05,1.1000,1.1002\n" +
 			"2024-01-02 10:00:40,1.1010,1.1012\n" +
+			"2024-01-02 10:00:40,1.1008,1.1010\n" +
 			"2024-01-02 10:00:50,1.0990,1.0992\n" +
 			"2024-01-02 10:01:10,1.1005,1.1007\n" +
 			"not a tick\n" +
@@ -138,7 +139,7 @@ namespace Ralvotor.PriceHistoryMgr.Tests {
 				new[] { reader.getBidOpen(0), reader.getBidHigh(0), reader.getBidLow(0), reader.getBidClose(0) });
 			Assert.Equal(new[] { 1.1002, 1.1012, 1.0992, 1.1007 },
 				new[] { reader.getAskOpen(0), reader.getAskHigh(0), reader.getAskLow(0), reader.getAskClose(0) });
-			Assert.Equal(4, reader.getVolume(0));
+			Assert.Equal(5, reader.getVolume(0));
 			Assert.Equal(new DateTime(2024, 1, 2, 11, 0, 0), reader.getDate(1));
 			Assert.Equal(new DateTime(2024, 1, 2, 11, 45, 30), reader.getLastBarTime());
 			Assert.Equal(2, reader.getLastBarVolume());
@@ -153,7 +154,7 @@ namespace Ralvotor.PriceHistoryMgr.Tests {
 			var reader = fetch("t1", default(DateTime), default(DateTime), 0);
 
 			Assert.False(reader.isBar);
-			Assert.Equal(8, reader.Count);
+			Assert.Equal(9, reader.Count);
 			Assert.Equal(new DateTime(2024, 1, 2, 10, 0, 40), reader.getDate(1));
 			Assert.Equal(new[] { 1.1010, 1.1012 }, new[] { reader.getBid(1), reader.getAsk(1) });
 		}
@@ -167,7 +168,7 @@ namespace Ralvotor.PriceHistoryMgr.Tests {
 			var reader = fetch(timeframe, default(DateTime), default(DateTime), 0);
 
 			Assert.Equal(barStarts, string.Join(";", Enumerable.Range(0, reader.Count).Select(i => reader.getDate(i).ToString("yyyy-MM-dd HH:mm"))));
-			Assert.Equal(8, Enumerable.Range(0, reader.Count).Sum(i => reader.getVolume(i)));
+			Assert.Equal(9, Enumerable.Range(0, reader.Count).Sum(i => reader.getVolume(i)));
 		}
 
 		[Fact]
