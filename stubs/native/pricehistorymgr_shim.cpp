@@ -109,12 +109,12 @@ static long long fromOLEDate(double date) {
 	return std::llround((date >= 0 ? date : 2 * std::ceil(date) - date) * 86400);
 }
 
-static long long barStart(const Timeframe &timeframe, int year, int month, int day, int hour, int minute, int second) {
-	long long days = daysSince18991230(year, month, day), size = timeframe.size;
+static long long barStart(const Timeframe &timeframe, long long time, int year, int month) {
+	long long days = floorDiv(time, 86400), secondOfDay = time - days * 86400, size = timeframe.size;
 	switch (timeframe.unit) {
-	case 0: return days * 86400 + hour * 3600 + minute * 60 + second;
-	case 1: return days * 86400 + (hour * 60 + minute) / size * size * 60;
-	case 2: return days * 86400 + hour / size * size * 3600;
+	case 0: return time;
+	case 1: return days * 86400 + secondOfDay / (size * 60) * size * 60;
+	case 2: return days * 86400 + secondOfDay / (size * 3600) * size * 3600;
 	case 3: return floorDiv(days, size) * size * 86400;
 	case 4: return (floorDiv(floorDiv(days - 1, 7), size) * size * 7 + 1) * 86400;
 	default:
@@ -150,7 +150,7 @@ static void answer(Communicator *communicator, Request *request) {
 			continue;
 		}
 		long long time = daysSince18991230(year, month, day) * 86400 + hour * 3600 + minute * 60 + second;
-		long long start = barStart(*request->timeframe, year, month, day, hour, minute, second);
+		long long start = barStart(*request->timeframe, time, year, month);
 		if (rows.empty() || rows.back().date != start || !response->isBar) {
 			rows.push_back(Row{start, time, {bid, bid, bid, bid}, {ask, ask, ask, ask}, 1});
 		} else {
