@@ -34,16 +34,16 @@ namespace Ralvotor.PriceHistoryMgr
 				return 0.0;
 
 		    double oaDate;
-			long tricks = date.Ticks;
-			if (tricks < TicksPerDay) {
-				tricks += DoubleDateOffset;
+			long ticks = date.Ticks;
+			if (ticks < TicksPerDay) {
+				ticks += DoubleDateOffset;
 			}
 
-			if (tricks < OADateMinInTicks) {
+			if (ticks < OADateMinInTicks) {
 				throw new OverflowException("OLE date is invalid");
 			}
 
-			long millis = (tricks - DoubleDateOffset) / TicksPerMillSec;
+			long millis = (ticks - DoubleDateOffset) / TicksPerMillSec;
 			if (millis >= 0) {
 				oaDate = millis / (double)MillSecPerDay;
 			} else {
@@ -66,7 +66,7 @@ namespace Ralvotor.PriceHistoryMgr
 		private static long MillSecPerDay = 86400000;
 		private static long TicksPerDay = 864000000000;
 		private static long OADateMinInTicks = 31241376000000000;
-		private static long DateOffsetOnTiksPerMillSec = 59926435200000;
+		private static long DoubleDateOffsetInMillSec = 59926435200000;
 		private static long DoubleDateOffset = 599264352000000000;
 		private static long MaxValueOfMillSec = 315537897600000;
 
@@ -85,8 +85,7 @@ namespace Ralvotor.PriceHistoryMgr
             }
 
 			// Conversion to long will not cause an overflow here, as at this point the "value" is in between OADateMax and OADateMin
-			double tempMillis = value * MillSecPerDay;
-			long millis = (long)(tempMillis + (value >= 0 ? 0.5 : -0.5));
+			long millis = (long)(value * MillSecPerDay + (value >= 0 ? 0.5 : -0.5));
 
 			// The interesting thing here is that we have to round the double value
 			// *before* checking the bounds.  Specifically, OADateMax and OADateMin
@@ -101,20 +100,20 @@ namespace Ralvotor.PriceHistoryMgr
 			// doing the bounds checks.
 
 			if (millis < 0) {
-				double frac = (long)(millis % MillSecPerDay);
+				double frac = millis % MillSecPerDay;
 				if (frac != 0)
 					millis -= ((long)(frac * 2));
 			}
 
 			// For data conversion, remove the information   about Date/Time/DateTimeKind
-			millis += DateOffsetOnTiksPerMillSec;
+			millis += DoubleDateOffsetInMillSec;
 
 			// The second check comes after rounding, for reasons explained above.
 			if (millis < 0 || millis >= MaxValueOfMillSec) {
 				throw new ArgumentException("Not a valid value");
             }
 
-			return ((long)millis) * TicksPerMillSec;
+			return millis * TicksPerMillSec;
 		}
 
 		#endregion
