@@ -54,8 +54,7 @@ namespace Ralvotor.PriceHistoryMgr {
 			mNativeO2GTimeframe = nativeO2GTimeframe;
 			mUnit = (O2GTimeframeUnit)O2GTimeframe_getUnit(mNativeO2GTimeframe);
 			mSize = O2GTimeframe_getSize(mNativeO2GTimeframe);
-			var nativeId = O2GTimeframe_getID(mNativeO2GTimeframe);
-			mID = Marshal.PtrToStringAnsi(nativeId);
+			mID = Marshal.PtrToStringAnsi(O2GTimeframe_getID(mNativeO2GTimeframe));
 		}
 	}
 }

@@ -85,16 +85,15 @@ namespace Ralvotor.PriceHistoryMgr {
 			}
 
 			IntPtr nativeError = System.IntPtr.Zero;
-			IntPtr nativeORR = PriceHistoryCommunicatorResponseReaderImpl_createResponseReader(
+			IntPtr nativeResponseReader = PriceHistoryCommunicatorResponseReaderImpl_createResponseReader(
 				nativeCommunicator, nativeResponse, ref nativeError);
-			if (IntPtr.Zero == nativeORR) {
+			if (IntPtr.Zero == nativeResponseReader) {
 				PriceHistoryError error = PriceHistoryError.createFromNativePointer(nativeError);
 				PriceHistoryError.releaseNativeObject(nativeError);
 				throw error;
 			}
 
-			var reader = new PriceHistoryCommunicatorResponseReaderImpl(nativeORR);
-			return reader;
+			return new PriceHistoryCommunicatorResponseReaderImpl(nativeResponseReader);
         }
 
 		public IntPtr getNativePointer() {
